@@ -270,12 +270,12 @@ namespace torveVio
                 return;
             }
 
-            // This is set before the controls are filled from the read block. The change handlers
-            // fired below then leave tbSettingData alone, and the sector, block and key handlers
-            // also leave btConfiguration unchanged.
+            // This is set before the controls are filled from the read block, so the change
+            // handlers fired below leave tbSettingData alone. Once they are filled, the read block
+            // is taken into btConfiguration.
             isRead = true;
 
-            if (btReadConfiguration[0] != 0xE8 && btReadConfiguration[1] != 0x02)
+            if (btReadConfiguration[0] != 0xE8 || btReadConfiguration[1] != 0x02)
             {
                 if (lag == 0)
                     MessageBox.Show("无效的配置!");
@@ -461,6 +461,7 @@ namespace torveVio
                 default:
                     break;
             }
+            Array.Copy(btReadConfiguration, btConfiguration, 16);
             strtbConfiguration = BinToHexString(btReadConfiguration, 16);
 
             tbSettingData.Text = strtbConfiguration;
@@ -487,8 +488,8 @@ namespace torveVio
                 return;
             }
 
-            // The block written is btConfiguration, built up by the change handlers. The buffer
-            // filled by the last read is not the one written.
+            // The block written is btConfiguration: the last block read, or the defaults, with the
+            // change handlers' edits on top.
             if (swr_eeprom(icdev, 0, 16, btConfiguration) != 0)
             {
                 if (lag == 0)
