@@ -218,6 +218,9 @@ namespace torveVio
         /// </summary>
         private void btnConnectDevice_Click(object sender, RoutedEventArgs e)
         {
+            // A device that is still open is closed before it is opened again.
+            if (icdev.ToInt32() > 0)
+                hc_exit(icdev);
             icdev = hc_init(100, 9600);
 
             // A handle above zero counts as an open device. Anything else falls through to the
@@ -248,6 +251,7 @@ namespace torveVio
         private void btnDisConnectDevice_Click(object sender, RoutedEventArgs e)
         {
             hc_exit(icdev);
+            icdev = IntPtr.Zero;
             if (lag == 0)
                 tbResult.Text = "设备已断开连接.";
             else
@@ -790,26 +794,42 @@ namespace torveVio
 
         private void txtSector_TextChanged(object sender, TextChangedEventArgs e)
         {
+            // btConfiguration follows the box even while a read fills it; only tbSettingData waits
+            // for the read to finish.
+            if (txtSector.Text.Length > 0)
+            {
+                if (!byte.TryParse(txtSector.Text, out btConfiguration[2]))
+                {
+                    MessageBox.Show("无效的扇区!");
+                    txtSector.Text = "";
+                    return;
+                }
+            }
+            else
+                btConfiguration[2] = 0;
+
             if (!isRead)
             {
-                if (txtSector.Text.Length > 0)
-                    btConfiguration[2] = byte.Parse(txtSector.Text);
-                else
-                    btConfiguration[2] = 0;
-
                 tbSettingData.Text = BinToHexString(btConfiguration, 16);
             }
         }
 
         private void txtBlock_TextChanged(object sender, TextChangedEventArgs e)
         {
+            if (txtBlock.Text.Length > 0)
+            {
+                if (!byte.TryParse(txtBlock.Text, out btConfiguration[3]))
+                {
+                    MessageBox.Show("无效的块!");
+                    txtBlock.Text = "";
+                    return;
+                }
+            }
+            else
+                btConfiguration[3] = 0;
+
             if (!isRead)
             {
-                if (txtBlock.Text.Length > 0)
-                    btConfiguration[3] = byte.Parse(txtBlock.Text);
-                else
-                    btConfiguration[3] = 0;
-
                 tbSettingData.Text = BinToHexString(btConfiguration, 16);
             }
         }
@@ -886,10 +906,10 @@ namespace torveVio
             {
                 if (txtAscLen.Text.Length > 0)
                 {
-                    byte ascLen = byte.Parse(txtAscLen.Text);
-                    // Two digits at most always fit a byte. Values from 64 to 99 are rejected
-                    // here.
-                    if (ascLen > 63)
+                    byte ascLen;
+                    // Two digits at most always fit a byte. Values from 64 to 99, and a symbol
+                    // that a shifted digit key types, are rejected here.
+                    if (!byte.TryParse(txtAscLen.Text, out ascLen) || ascLen > 63)
                     {
                         MessageBox.Show("输入长度不能大于63!");
                         txtAscLen.Text = "";
@@ -916,10 +936,10 @@ namespace torveVio
             {
                 if (txtHexLen.Text.Length > 0)
                 {
-                    byte hexLen = byte.Parse(txtHexLen.Text);
+                    byte hexLen;
                     // This uses the same 63 limit as ASCII mode because the length shares byte 8
                     // with the mode bits.
-                    if (hexLen > 63)
+                    if (!byte.TryParse(txtHexLen.Text, out hexLen) || hexLen > 63)
                     {
                         MessageBox.Show("输入长度不能大于63!");
                         txtHexLen.Text = "";
@@ -942,12 +962,19 @@ namespace torveVio
         /// </summary>
         private void txtPassword_TextChanged(object sender, TextChangedEventArgs e)
         {
+            // The text is padded to 12 hex characters so a partly typed key still yields six
+            // bytes. For example, "AB" becomes "AB0000000000". The result fills bytes 10 to 15
+            // of the block, also while a read fills the box.
+            byte[] btPassword = HexStringToBin(txtPassword.Text.PadRight(12, '0'));
+            if (btPassword == null)
+            {
+                MessageBox.Show("无效的密码!");
+                txtPassword.Text = "";
+                return;
+            }
+            Array.Copy(btPassword, 0, btConfiguration, 10, 6);
             if (!isRead)
             {
-                // The text is padded to 12 hex characters so a partly typed key still yields six
-                // bytes. For example, "AB" becomes "AB0000000000". The result fills bytes 10 to 15
-                // of the block.
-                Array.Copy(HexStringToBin(txtPassword.Text.PadRight(12, '0')), 0, btConfiguration, 10, 6);
                 tbSettingData.Text = BinToHexString(btConfiguration, 16);
             }
         }
@@ -1019,7 +1046,14 @@ namespace torveVio
             {
                 // The six-character PIN is padded the same way and becomes three bytes written at
                 // offset 10. These are the same bytes that hold the sector key.
-                Array.Copy(HexStringToBin(txtNCpuPin.Text.PadRight(6, '0')), 0, btConfiguration, 10, 3);
+                byte[] btPin = HexStringToBin(txtNCpuPin.Text.PadRight(6, '0'));
+                if (btPin == null)
+                {
+                    MessageBox.Show("无效的Pin!");
+                    txtNCpuPin.Text = "";
+                    return;
+                }
+                Array.Copy(btPin, 0, btConfiguration, 10, 3);
                 tbSettingData.Text = BinToHexString(btConfiguration, 16);
             }
         }
