@@ -81,7 +81,7 @@ namespace torveVio
         IntPtr icdev = IntPtr.Zero;
         byte[] btConfiguration = new byte[16];
         bool isRead;
-        int lag;
+        int language;
 
         public MainWindow()
         {
@@ -121,9 +121,9 @@ namespace torveVio
         /// </summary>
         private void rbChinese_Checked(object sender, RoutedEventArgs e)
         {
-            // lag 0 selects Chinese messages and lag 1 selects English ones; every status message
-            // checks it.
-            lag = 0;
+            // language 0 selects Chinese messages and language 1 selects English ones; every status
+            // message checks it.
+            language = 0;
             tiSector.Visibility = Visibility.Visible;
             tiNCpuNumber.Visibility = Visibility.Visible;
             tiId.Visibility = Visibility.Visible;
@@ -170,7 +170,7 @@ namespace torveVio
         /// </summary>
         private void rbEnglish_Checked(object sender, RoutedEventArgs e)
         {
-            lag = 1;
+            language = 1;
             // The English interface hides the sector, CPU and ID tabs, so only UID formats can be
             // chosen.
             tiSector.Visibility = Visibility.Hidden;
@@ -239,7 +239,7 @@ namespace torveVio
                 }
             }
 
-            if (lag == 0)
+            if (language == 0)
                 tbResult.Text = "设备连接失败.";
             else
                 tbResult.Text = "Device Connection Failed.";
@@ -252,7 +252,7 @@ namespace torveVio
         {
             hc_exit(icdev);
             icdev = IntPtr.Zero;
-            if (lag == 0)
+            if (language == 0)
                 tbResult.Text = "设备已断开连接.";
             else
                 tbResult.Text = "Device disconnected.";
@@ -267,7 +267,7 @@ namespace torveVio
 
             if (srd_eeprom(icdev, 0, 16, btReadConfiguration) != 0)
             {
-                if (lag == 0)
+                if (language == 0)
                     tbResult.Text = "读取配置失败.";
                 else
                     tbResult.Text = "Failed to read configuration.";
@@ -281,7 +281,7 @@ namespace torveVio
 
             if (btReadConfiguration[0] != 0xE8 || btReadConfiguration[1] != 0x02)
             {
-                if (lag == 0)
+                if (language == 0)
                     MessageBox.Show("无效的配置!");
                 else
                     MessageBox.Show("Invalid configuration!");
@@ -378,7 +378,7 @@ namespace torveVio
                             rbHexadecimalFourteenSeven.IsChecked = true;
                             break;
                         default:
-                            if (lag == 0)
+                            if (language == 0)
                                 MessageBox.Show("无效的工作及输出方式!");
                             else
                                 MessageBox.Show("Invalid work and output mode!");
@@ -429,7 +429,7 @@ namespace torveVio
                                 rbNCpuHexadecimalFourteenSeven.IsChecked = true;
                                 break;
                             default:
-                                if (lag == 0)
+                                if (language == 0)
                                     MessageBox.Show("无效的工作及输出方式!");
                                 else
                                     MessageBox.Show("Invalid work and output mode!");
@@ -469,7 +469,7 @@ namespace torveVio
             strtbConfiguration = BinToHexString(btReadConfiguration, 16);
 
             tbSettingData.Text = strtbConfiguration;
-            if (lag == 0)
+            if (language == 0)
                 tbResult.Text = "读取配置成功.";
             else
                 tbResult.Text = "Read Configuration Succeeded.";
@@ -496,14 +496,14 @@ namespace torveVio
             // change handlers' edits on top.
             if (swr_eeprom(icdev, 0, 16, btConfiguration) != 0)
             {
-                if (lag == 0)
+                if (language == 0)
                     tbResult.Text = "写配置失败!";
                 else
                     tbResult.Text = "Failed to set configuration!";
                 return;
             }
 
-            if (lag == 0)
+            if (language == 0)
                 tbResult.Text = "写配置成功!";
             else
                 tbResult.Text = "Setup Configuration succeeded!";
