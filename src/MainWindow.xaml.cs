@@ -13,21 +13,21 @@ namespace torveVio
     /// </summary>
     public partial class MainWindow : Window
     {
-        [DllImport("hc_icrf32.dll", EntryPoint = "hc_init")]
+        [DllImport(dllPath, EntryPoint = "hc_init")]
         public extern static IntPtr hc_init(Int16 port, uint baud);
-        [DllImport("hc_icrf32.dll", EntryPoint = "hc_exit")]
+        [DllImport(dllPath, EntryPoint = "hc_exit")]
         public extern static Int16 hc_exit(IntPtr icdev);
-        [DllImport("hc_icrf32.dll", EntryPoint = "srd_ver")]
+        [DllImport(dllPath, EntryPoint = "srd_ver")]
         public extern static Int16 srd_ver(IntPtr icdev, Int16 len, byte[] data_buffer);
-        [DllImport("hc_icrf32.dll", EntryPoint = "dv_beep")]
+        [DllImport(dllPath, EntryPoint = "dv_beep")]
         public extern static Int16 dv_beep(IntPtr icdev, Int16 time);
-        [DllImport("hc_icrf32.dll", EntryPoint = "swr_eeprom")]
+        [DllImport(dllPath, EntryPoint = "swr_eeprom")]
         public extern static Int16 swr_eeprom(IntPtr icdev, Int16 offset, Int16 len, byte[] data_buffer);
-        [DllImport("hc_icrf32.dll", EntryPoint = "srd_eeprom")]
+        [DllImport(dllPath, EntryPoint = "srd_eeprom")]
         public extern static Int16 srd_eeprom(IntPtr icdev, Int16 offset, Int16 len, byte[] data_buffer);
-        [DllImport("hc_icrf32.dll", EntryPoint = "asc_hex")]
+        [DllImport(dllPath, EntryPoint = "asc_hex")]
         public extern static Int16 asc_hex(string asc, byte[] hex, int pair_len);
-        [DllImport("hc_icrf32.dll", EntryPoint = "hex_asc")]
+        [DllImport(dllPath, EntryPoint = "hex_asc")]
         public extern static Int16 hex_asc(byte[] hex, StringBuilder asc, int length);
 
         public const string dllPath = "hc_icrf32.dll";
