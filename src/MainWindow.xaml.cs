@@ -295,7 +295,6 @@ namespace torveVio
             // output and 0x50 is HEX sector output. 0xB0 to 0xBB is a CPU format in normal output
             // and 0xC0 to 0xCB is a CPU format in reversed output.
             int OutTypeNo = btReadConfiguration[4];
-            string strtbConfiguration;
 
             if (OutTypeNo == 0x40)
             {
@@ -466,9 +465,7 @@ namespace torveVio
                     break;
             }
             Array.Copy(btReadConfiguration, btConfiguration, 16);
-            strtbConfiguration = BinToHexString(btReadConfiguration, 16);
-
-            tbSettingData.Text = strtbConfiguration;
+            tbSettingData.Text = BinToHexString(btReadConfiguration, 16);
             if (language == 0)
                 tbResult.Text = "读取配置成功.";
             else
