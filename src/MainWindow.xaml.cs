@@ -58,7 +58,6 @@ namespace torveVio
                     return null;
                 }
 
-                hexbyte[i] = Convert.ToByte(Data.Substring(0, 2), 16);
                 Data = Data.Substring(2, Data.Length - 2);
                 i++;
             }
